@@ -110,10 +110,10 @@ namespace Rodent.Classes
             Image[] tmp = new Image[frames];
             for (int i = 0; i < frames; i++)
             {
-                // Clone copies only the frame selected at that moment, so each frame must be
-                // selected just before it is cloned.
+                // A new Bitmap copies only the frame selected at that moment, so each frame must be
+                // selected just before it is copied.
                 originalImg.SelectActiveFrame(FrameDimension.Time, i);
-                tmp[i] = (Image)originalImg.Clone();
+                tmp[i] = new Bitmap(originalImg);
             }
             return tmp;
         }
