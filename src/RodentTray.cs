@@ -80,8 +80,11 @@ namespace Rodent.Classes
             // Images added to the list are scaled to 78x121, so frames of any other size are
             // stretched to fit.
             ImageBomb.ImageSize = new Size(78, 121);
-            int bombFrames = Resources.SmallExplosion.GetFrameCount(System.Drawing.Imaging.FrameDimension.Time);
-            Image[] frames = getFrames(Resources.SmallExplosion);
+            Bitmap explosion = Resources.SmallExplosion;
+            int bombFrames = explosion.GetFrameCount(System.Drawing.Imaging.FrameDimension.Time);
+            Image[] frames = getFrames(explosion);
+            explosion.Dispose();
+            ImageBomb.Images.Clear();
             for (int i=0; i<frames.Count(); i++)
             {
                 ImageBomb.Images.Add(frames[i]);
@@ -101,6 +104,7 @@ namespace Rodent.Classes
             }
 
             g.Dispose();
+            foreach (Image frame in frames) frame.Dispose();
             bombForm.Dispose();
         }
 

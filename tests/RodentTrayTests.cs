@@ -72,6 +72,9 @@ namespace Rodent.Tests
                 Assert.True(Pump(() => tray.ImageBomb.Images.Count == frames));
                 // Each placeholder frame has a colour of its own: the overlay plays them all, not one.
                 Assert.Equal(frames, tray.ImageBomb.Images.Cast<Bitmap>().Select(frame => frame.GetPixel(5, 5)).Distinct().Count());
+                // A later release plays its own frames in place of the earlier ones.
+                Release("Control_L");
+                Assert.Equal(frames, tray.ImageBomb.Images.Count);
             }
             finally { Close(tray); }
         }
