@@ -81,7 +81,6 @@ namespace Rodent.Classes
             // stretched to fit.
             ImageBomb.ImageSize = new Size(78, 121);
             Bitmap explosion = Resources.SmallExplosion;
-            int bombFrames = explosion.GetFrameCount(System.Drawing.Imaging.FrameDimension.Time);
             Image[] frames = getFrames(explosion);
             explosion.Dispose();
             ImageBomb.Images.Clear();
