@@ -127,7 +127,7 @@ namespace Rodent.Classes
         private void Subscribe(IKeyboardMouseEvents events)
         {
             m_Events = events;
-            m_Events.KeyUp += GlobalHookKeyPress;
+            m_Events.KeyUp += GlobalHookKeyUp;
             m_Events.MouseMove += M_GlobalHook_MouseMove;
         }
 
@@ -137,7 +137,7 @@ namespace Rodent.Classes
         public void Unsubscribe()
         {
             if (m_Events == null) return;
-            m_Events.KeyUp -= GlobalHookKeyPress;
+            m_Events.KeyUp -= GlobalHookKeyUp;
             m_Events.MouseMove -= M_GlobalHook_MouseMove;
             // Disposing the hook object releases the global hook, so events stop even if more
             // handlers are still attached.
@@ -160,7 +160,7 @@ namespace Rodent.Classes
         /// </summary>
         /// <param name="sender">Sender object.</param>
         /// <param name="e">Event argument.</param>
-        private void GlobalHookKeyPress(object sender, KeyEventArgs e)
+        private void GlobalHookKeyUp(object sender, KeyEventArgs e)
         {
             // Only the physical Control keys match here. Other key releases are ignored.
             if (e.KeyCode == Keys.LControlKey || e.KeyCode == Keys.RControlKey)
