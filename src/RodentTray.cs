@@ -30,13 +30,13 @@ namespace Rodent.Classes
             RodentIcon = new NotifyIcon();
 
             MenuItem RodentName = new MenuItem("Rodent Release 1.0");
-            MenuItem releaseItem = new MenuItem("Close The Application");
+            MenuItem quitItem = new MenuItem("Close The Application");
             var menu = new ContextMenu();
             menu.MenuItems.Add(RodentName);
             menu.MenuItems.Add("-");
-            menu.MenuItems.Add(releaseItem);
+            menu.MenuItems.Add(quitItem);
             RodentIcon.ContextMenu = menu;
-            releaseItem.Click += QuitMenuItem_Click;
+            quitItem.Click += QuitMenuItem_Click;
         }
 
         private void QuitMenuItem_Click(object sender, EventArgs e)
